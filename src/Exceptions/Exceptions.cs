@@ -64,8 +64,7 @@ namespace SharpMidi.Exceptions
         }
     }
     /// <summary>
-    /// Base for failures reported while reading device capabilities; the open errors below also
-    /// derive from it.
+    /// Base for failures reported while reading device capabilities.
     /// </summary>
     public class midiOutGetDevCapsException : ProxyException
     {
@@ -113,12 +112,8 @@ namespace SharpMidi.Exceptions
         {
         }
     }
-    /// <summary>
-    /// Derives from midiOutGetDevCapsException, not midiOutOpenException, so a catch on
-    /// midiOutOpenException only gets the "unknown error" case of midiOutOpen.
-    /// </summary>
     public class openBADDEVICEIDException :
-        midiOutGetDevCapsException
+        midiOutOpenException
     {
         public openBADDEVICEIDException() :
             base("midiOutOpen: The specified device identifier is out of range.")
@@ -126,7 +121,7 @@ namespace SharpMidi.Exceptions
         }
     }
     public class openINVALPARAMException :
-        midiOutGetDevCapsException
+        midiOutOpenException
     {
         public openINVALPARAMException() :
             base("midiOutOpen: The specified pointer or structure is invalid.")
@@ -138,7 +133,7 @@ namespace SharpMidi.Exceptions
     /// collection before each retry.
     /// </summary>
     public class openALLOCATEDException :
-        midiOutGetDevCapsException
+        midiOutOpenException
     {
         public openALLOCATEDException() :
             base("midiOutOpen: The specified resource is already allocated.")
@@ -146,7 +141,7 @@ namespace SharpMidi.Exceptions
         }
     }
     public class openNOMEMException :
-        midiOutGetDevCapsException
+        midiOutOpenException
     {
         public openNOMEMException() :
             base("midiOutOpen: The system is unable to allocate or lock memory.")
