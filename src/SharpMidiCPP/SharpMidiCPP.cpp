@@ -40,7 +40,6 @@ static const char* CapsStatus(MMRESULT result)
 {
     switch (result)
     {
-        CASE_NAME(MMSYSERR_NOERROR)
         CASE_NAME(MMSYSERR_BADDEVICEID)
         CASE_NAME(MMSYSERR_INVALPARAM)
         CASE_NAME(MMSYSERR_NODRIVER)
