@@ -165,11 +165,18 @@ namespace SharpMidi
         }
         /// <summary>
         /// The finalizer frees the slot and closes any open device, so unreachable proxies give
-        /// their slots back when a collection runs.
+        /// their slots back when a collection runs. A failed close must not escape the finalizer,
+        /// where it would end the process; the slot then stays taken, as after DeRegister throws.
         /// </summary>
         ~Proxy()
         {
-            DeRegister();
+            try
+            {
+                DeRegister();
+            }
+            catch (midiOutCloseException)
+            {
+            }
         }
         /// <summary>
         /// Does nothing when already registered, so calling it twice keeps the same slot.
