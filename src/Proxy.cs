@@ -307,7 +307,7 @@ namespace SharpMidi
                         // collecting and finalizing can close it before the retry.
                         GC.Collect();
                         GC.WaitForPendingFinalizers();
-                        // The counter is checked after the increment, so the open is tried five
+                        // The counter is checked before the increment, so the open is tried four
                         // times in all before it gives up.
                         if (i++ >= 3)
                             throw new openALLOCATEDException();
