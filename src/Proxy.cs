@@ -539,22 +539,22 @@ namespace SharpMidi
             /// </summary>
             public MidiOutCaps(string s, int device_id)
             {
-                string[] tmp1, tmp2;
-                tmp1 = s.Split(
+                string[] pairs, keyAndValue;
+                pairs = s.Split(
                     new string[] { "|:|" },
                     StringSplitOptions.RemoveEmptyEntries);
-                Dictionary<string, string> tmpd = new Dictionary<string, string>();
-                foreach (string e in tmp1)
+                Dictionary<string, string> fields = new Dictionary<string, string>();
+                foreach (string e in pairs)
                 {
-                    tmp2 = e.Split(new string[] { "=:=" }, StringSplitOptions.None);
+                    keyAndValue = e.Split(new string[] { "=:=" }, StringSplitOptions.None);
                     // If a key appears twice, the last value is kept.
-                    tmpd[tmp2[0].Trim()] = tmp2[1].Trim();
+                    fields[keyAndValue[0].Trim()] = keyAndValue[1].Trim();
                 }
 
                 // Errors are checked before any field is read, because an error reply may not
                 // carry the other keys.
-                if (tmpd["status"] != "MMSYSERR_NOERROR")
-                    switch (tmpd["status"].Trim())
+                if (fields["status"] != "MMSYSERR_NOERROR")
+                    switch (fields["status"].Trim())
                     {
                         case "MMSYSERR_BADDEVICEID":
                             throw new getcapsBADDEVICEIDException();
@@ -570,17 +570,17 @@ namespace SharpMidi
 
                 device_ID = device_id;
 
-                name = tmpd["productname"];
-                manufacturerCode = @"0x" + tmpd["manufacturer_code"];
-                productCode = @"0x" + tmpd["product_code"];
-                driverVersion = tmpd["driverversion"];
-                voices = Convert.ToInt32(tmpd["voices"]);
-                maxNotes = Convert.ToInt32(tmpd["maxnotes"]);
+                name = fields["productname"];
+                manufacturerCode = @"0x" + fields["manufacturer_code"];
+                productCode = @"0x" + fields["product_code"];
+                driverVersion = fields["driverversion"];
+                voices = Convert.ToInt32(fields["voices"]);
+                maxNotes = Convert.ToInt32(fields["maxnotes"]);
                 // The channel mask comes in as hex text with no prefix, for example "FFFF" becomes
                 // 65535.
-                channelMask = Convert.ToUInt16(tmpd["channelmask"], 16);
+                channelMask = Convert.ToUInt16(fields["channelmask"], 16);
                 support = (SupportEnum)0;
-                foreach (string e in tmpd["support"].Split(
+                foreach (string e in fields["support"].Split(
                     new string[] { "," },
                     StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -605,7 +605,7 @@ namespace SharpMidi
                 // An unknown technology name falls back to MIDIPORT, so an unknown value cannot be
                 // told apart from a real MIDI port.
                 technology = TechnologyEnum.MIDIPORT;
-                switch (tmpd["technology"].Trim())
+                switch (fields["technology"].Trim())
                 {
                     case "MIDIPORT":
                         technology = TechnologyEnum.MIDIPORT;
